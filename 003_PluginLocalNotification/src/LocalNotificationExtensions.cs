@@ -5,6 +5,7 @@
  */
 using System;
 using System.Runtime.Versioning;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 
@@ -23,6 +24,10 @@ public static class LocalNotificationExtensions
     /// <returns>Maui's app builder</returns>    
     public static MauiAppBuilder UseLocalNotification(this MauiAppBuilder builder, Action<ILocalNotificationBuilder>? configureDelegate = null)
     {
+        var localNotificationBuilder = new LocalNotificationBuilder();
+        configureDelegate?.Invoke(localNotificationBuilder);
+        builder.Services.AddSingleton<ILocalNotificationBuilder>(localNotificationBuilder);
+
         // Returning the same instance lets startup code chain further builder calls after this
         // one.
         return builder;
