@@ -529,6 +529,16 @@ public partial class Bortable<TItem> : ComponentBase, IBortableZone, IHandleEven
         return _selected.Contains(item);
     }
 
+    // Hands the selection to the parent as a new instance, in the list's order; the same instance coming back
+    // through SelectedItems is then ignored by OnParametersSet.
+    private Task PublishSelectionAsync()
+    {
+        _selectionChanged = false;
+        var selection = Items?.Where(_selected.Contains).ToList() ?? [];
+        _publishedSelection = selection;
+        return SelectedItemsChanged.InvokeAsync(selection);
+    }
+
     // ── The browser heard a pointer ────────────────────────────────────────────────────────────────
 
     private async Task<BortableStartResult?> StartAsync(string key, string? input)

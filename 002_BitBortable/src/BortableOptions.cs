@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace Bit.Bortable;
 
@@ -171,15 +170,9 @@ public sealed class BortableOptions
 }
 
 /// <summary>
-/// Apply throws NotSupportedException on every call, so nothing may rely on it to apply options;
-/// ApplyTo is the method that does.
+/// The caller's configuration of the shared options, registered by AddBitBortableServices.
 /// </summary>
-internal sealed class BortableConfiguration
+internal sealed class BortableConfiguration(Action<BortableOptions> configure)
 {
-    /// <summary>
-    /// NoInlining keeps Apply as its own method, so the exception is raised from Apply itself
-    /// rather than being folded into a caller.
-    /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Apply(BortableOptions options) => throw new NotSupportedException("Linked away");
+    public void Apply(BortableOptions options) => configure(options);
 }
