@@ -225,7 +225,7 @@ public class BortableTests : BunitContext
         var picked = await KeyAsync(from, "A", "pick");
         Assert.True(picked.Dragging);
         Assert.Equal("Picked up A. It is at position 1 of 3 in Left.", picked.Announce);
-        Assert.Equal([from.Instance.Id, to.Instance.Id], picked.Lists);
+        Assert.Equal([from.Instance.Id, to.Instance.Id], picked.Lists!);
 
         var moved = await KeyAsync(from, "A", "to", index: 2, drag: picked.Drag);
         Assert.Equal("A moved to position 3 of 3 in Left.", moved.Announce);

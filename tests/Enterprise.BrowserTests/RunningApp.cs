@@ -1,0 +1,71 @@
+using System.Diagnostics;
+using Microsoft.Playwright;
+
+namespace Enterprise.BrowserTests;
+
+// A program of the repository started as its README starts it, on a free port of this machine, with
+// Debian's headless Chromium to open it in.
+public abstract class RunningApp(string project) : IAsyncLifetime
+{
+    private Process? _process;
+    private IPlaywright? _playwright;
+
+    public string Address { get; private set; } = "";
+
+    public IBrowser Browser { get; private set; } = default!;
+
+    public async Task InitializeAsync()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Enterprise.slnx")))
+        {
+            root = Path.GetDirectoryName(root)!;
+        }
+
+        var start = new ProcessStartInfo("dotnet", ["run", "--no-build", "--project", Path.Combine(root, project), "--urls", "http://127.0.0.1:0"])
+        {
+            RedirectStandardOutput = true,
+        };
+        _process = Process.Start(start)!;
+        while (await _process.StandardOutput.ReadLineAsync() is { } line)
+        {
+            if (line.Contains("Now listening on: "))
+            {
+                Address = line[line.IndexOf("http", StringComparison.Ordinal)..].Trim();
+                break;
+            }
+        }
+        _ = _process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+        Assert.NotEmpty(Address);
+
+        _playwright = await Playwright.CreateAsync();
+        Browser = await _playwright.Chromium.LaunchAsync(new()
+        {
+            ExecutablePath = "/usr/bin/chromium",
+            Args = ["--no-sandbox", "--disable-gpu", "--no-first-run", "--disable-background-networking", "--disable-component-update", "--disable-sync"],
+        });
+    }
+
+    public async Task DisposeAsync()
+    {
+        await Browser.CloseAsync();
+        _playwright?.Dispose();
+        _process?.Kill(entireProcessTree: true);
+    }
+
+    // Drags with the mouse from the middle of one element to a point of another, in small steps.
+    public static async Task DragAsync(IPage page, ILocator from, ILocator to, float toX, float toY)
+    {
+        var source = (await from.BoundingBoxAsync())!;
+        var target = (await to.BoundingBoxAsync())!;
+        float x = source.X + source.Width / 2, y = source.Y + source.Height / 2;
+        await page.Mouse.MoveAsync(x, y);
+        await page.Mouse.DownAsync();
+        for (var step = 1; step <= 10; step++)
+        {
+            await page.Mouse.MoveAsync(x + (target.X + toX - x) * step / 10, y + (target.Y + toY - y) * step / 10);
+            await page.WaitForTimeoutAsync(50);
+        }
+        await page.Mouse.UpAsync();
+    }
+}
