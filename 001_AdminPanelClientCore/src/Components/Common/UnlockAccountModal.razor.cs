@@ -137,6 +137,47 @@ public partial class UnlockAccountModal : AppComponentBase
         builder.CloseComponent();
     }
 
+    void RenderPinContent(RenderTreeBuilder builder)
+    {
+        // A forgotten session has no PIN to enter: it only says why and offers sign-in.
+        if (isForgotten)
+        {
+            builder.OpenComponent<BitText>(35);
+            builder.AddComponentParameter(36, "Typography", (BitTypography?)BitTypography.Body1);
+            builder.AddComponentParameter(37, "Color", (BitColor?)BitColor.Error);
+            builder.AddAttribute(38, "ChildContent", (RenderFragment)RenderTooManyWrongPins);
+            builder.CloseComponent();
+        }
+        else
+        {
+            builder.OpenComponent<BitText>(39);
+            builder.AddComponentParameter(41, "Typography", (BitTypography?)BitTypography.Subtitle1);
+            builder.AddAttribute(42, "ChildContent", (RenderFragment)RenderEnterPinTitle);
+            builder.CloseComponent();
+
+            builder.OpenComponent<PinInput>(47);
+            builder.AddComponentParameter(48, "Value", pin);
+            builder.AddComponentParameter(49, "ValueChanged", EventCallback.Factory.Create<string?>(this, value => SetPin(value!)));
+            builder.AddComponentParameter(50, "OnFill", EventCallback.Factory.Create<string>(this, HandlePinFill));
+            builder.AddComponentParameter(51, "AutoFocus", true);
+            builder.AddComponentParameter(52, "IsLoading", isUnlocking);
+            // After a rejected PIN the entry is marked invalid and tells how many attempts are left.
+            builder.AddComponentParameter(53, "Invalid", attemptsLeft is not null);
+            builder.AddComponentParameter(54, "Description", attemptsLeft is { } left ? (string)Localizer["WrongPinAttemptsLeft", left] : null);
+            builder.AddComponentReferenceCapture(55, CapturePinInput);
+            builder.CloseComponent();
+        }
+
+        builder.OpenComponent<BitStack>(56);
+        builder.AddComponentParameter(57, "Horizontal", true);
+        builder.AddComponentParameter(58, "AutoHeight", true);
+        builder.AddComponentParameter(59, "Gap", "0.5rem");
+        builder.AddComponentParameter(60, "VerticalAlign", (BitAlignment?)BitAlignment.Center);
+        builder.AddComponentParameter(61, "Class", "actions-stack");
+        builder.AddAttribute(62, "ChildContent", (RenderFragment)RenderActions);
+        builder.CloseComponent();
+    }
+
     void RenderEnterPinTitle(RenderTreeBuilder builder)
     {
         builder.AddContent(40, (string)Localizer["EnterPinTitle"]);

@@ -44,7 +44,7 @@ public record StatusNotice
             var status = latestUpdate?.Status ?? activeIncident.Status;
             return new StatusNotice
             {
-                Kind = Severity(activeIncident.Impact) >= 2 ? StatusNoticeKind.Outage : StatusNoticeKind.Degraded,
+                Kind = Severity(activeIncident.Impact) >= 2 ? StatusNoticeKind.Outage : StatusNoticeKind.PartialOutage,
                 Title = Blank(activeIncident.Name),
                 Text = Blank(latestUpdate?.Body),
                 StartsAt = activeIncident.StartedAt ?? activeIncident.CreatedAt,

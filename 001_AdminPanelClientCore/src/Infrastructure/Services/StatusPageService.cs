@@ -58,7 +58,7 @@ public class StatusPageService(ClientCoreSettings settings, TimeProvider timePro
 
             // A JSON null body yields null, while malformed JSON or a non-success status throws
             // and is handled by the logging catch below.
-            var summary = await http.GetFromJsonAsync<StatusPageSummary>(uri, cancellationToken);
+            var summary = await http.GetFromJsonAsync(uri, StatusPageSummaryJsonContext.Default.StatusPageSummary, cancellationToken);
             if (summary is null) return null;
 
             // Read never fills Error; failures return null instead.

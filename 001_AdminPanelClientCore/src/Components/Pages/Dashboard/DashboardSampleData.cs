@@ -22,9 +22,9 @@ public static class DashboardSampleData
         await Task.Delay(latency, cancellationToken);
         return new(
             Revenue: new DashboardKpi(4826400m, 0.124),
-            Sales: new DashboardKpi(86m, 0.081),
-            ActiveVehicles: new DashboardKpi(214m, -0.032),
-            FuelEfficiency: new DashboardKpi(0.402m, 0.026));
+            CarsSold: new DashboardKpi(86m, 0.081),
+            TestDrives: new DashboardKpi(214m, -0.032),
+            Conversion: new DashboardKpi(0.402m, 0.026));
     }
 
     public static async Task<DashboardMonthlyRevenue[]> GetMonthlyRevenue(CancellationToken cancellationToken)

@@ -118,6 +118,8 @@ public static class IClientCoreServiceCollectionExtensions
         }
 
         services.AddSessioned<PubSubService>();
+        services.AddSessioned<StorageService>();
+        services.AddSessioned<ExceptionHandler>();
         services.AddSessioned<SnackBarService>();
         services.AddSessioned<StatusPageService>();
         services.AddSessioned<ElevatedAccessService>();

@@ -1,0 +1,6 @@
+namespace AdminPanel.Client.Core.Infrastructure.Services.Contracts;
+
+/// <summary>
+/// Keeps state from prerendering for the interactive render.
+/// </summary>
+public interface IPrerenderStateService;

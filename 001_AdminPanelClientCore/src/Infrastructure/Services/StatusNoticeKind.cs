@@ -1,0 +1,8 @@
+namespace AdminPanel.Client.Core.Infrastructure.Services;
+
+public enum StatusNoticeKind
+{
+    Outage,
+    PartialOutage,
+    Maintenance
+}

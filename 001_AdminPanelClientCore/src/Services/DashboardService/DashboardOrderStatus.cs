@@ -1,0 +1,9 @@
+namespace AdminPanel.Client.Core.Services.DashboardService;
+
+public enum DashboardOrderStatus
+{
+    Pending,
+    Paid,
+    Delivered,
+    Cancelled
+}
