@@ -67,7 +67,7 @@ public class AppControllerClient : DispatchProxy
         var resultType = method.ReturnType.IsGenericType ? method.ReturnType.GetGenericArguments()[0] : null;
         return resultType is null
             ? SendAsync(request, cancellationToken)
-            : GetType().GetMethod(nameof(SendForAsync), BindingFlags.Instance | BindingFlags.NonPublic)!.MakeGenericMethod(resultType).Invoke(this, [request, cancellationToken]);
+            : typeof(AppControllerClient).GetMethod(nameof(SendForAsync), BindingFlags.Instance | BindingFlags.NonPublic)!.MakeGenericMethod(resultType).Invoke(this, [request, cancellationToken]);
     }
 
     private async Task SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
