@@ -90,30 +90,27 @@ public abstract class ClientCoreContext : BunitContext, IAsyncLifetime
 // The program's server as the client core reaches it: each action answers through its handler.
 public sealed class FakeServer : HttpMessageHandler
 {
-    private readonly Dictionary<string, Func<HttpRequestMessage, object?>> actions = [];
+    private readonly Dictionary<string, Func<ServerCall, object?>> actions = [];
 
-    public List<HttpRequestMessage> Requests { get; } = [];
+    public List<ServerCall> Calls { get; } = [];
 
     // Answers "Controller/Action" with the handler's result as JSON; a thrown
     // HttpRequestException's status code becomes the answer's.
-    public void Answer(string action, Func<HttpRequestMessage, object?> handler) => actions[action] = handler;
+    public void Answer(string action, Func<ServerCall, object?> handler) => actions[action] = handler;
 
-    public IEnumerable<HttpRequestMessage> CallsOf(string action) => Requests.Where(request => request.RequestUri!.AbsolutePath == "/api/" + action);
+    public IEnumerable<ServerCall> CallsOf(string action) => Calls.Where(call => call.Uri.AbsolutePath == "/api/" + action);
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
-        Requests.Add(request);
-        if (request.Content is not null)
-        {
-            await request.Content.LoadIntoBufferAsync(cancellationToken);
-        }
-        if (!actions.TryGetValue(request.RequestUri!.AbsolutePath["/api/".Length..], out var handler))
+        var call = new ServerCall(request.RequestUri!, request.Content is null ? "" : await request.Content.ReadAsStringAsync(cancellationToken));
+        Calls.Add(call);
+        if (!actions.TryGetValue(call.Uri.AbsolutePath["/api/".Length..], out var handler))
         {
             return new HttpResponseMessage(HttpStatusCode.NotFound);
         }
         try
         {
-            return new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(handler(request), options: JsonSerializerOptions.Web) };
+            return new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(handler(call), options: JsonSerializerOptions.Web) };
         }
         catch (HttpRequestException failure)
         {
@@ -122,9 +119,9 @@ public sealed class FakeServer : HttpMessageHandler
     }
 }
 
-public static class RequestExtensions
+public sealed record ServerCall(Uri Uri, string Content)
 {
-    public static T Body<T>(this HttpRequestMessage request) => request.Content!.ReadFromJsonAsync<T>(JsonSerializerOptions.Web).GetAwaiter().GetResult()!;
+    public T Body<T>() => JsonSerializer.Deserialize<T>(Content, JsonSerializerOptions.Web)!;
 
-    public static string Query(this HttpRequestMessage request) => Uri.UnescapeDataString(request.RequestUri!.Query);
+    public string Query() => Uri.UnescapeDataString(Uri.Query);
 }
