@@ -10,6 +10,11 @@ public class BortableExampleTests(BortableExample app) : IClassFixture<BortableE
 {
     private async Task<IPage> OpenAsync()
     {
+        // The page of the test before is closed: only one page at a time has the browser's focus.
+        foreach (var context in app.Browser.Contexts)
+        {
+            await context.CloseAsync();
+        }
         var page = await app.Browser.NewPageAsync();
         await page.GotoAsync(app.Address);
         // Registered lists report a focused item, which takes the tab stop.
@@ -30,23 +35,24 @@ public class BortableExampleTests(BortableExample app) : IClassFixture<BortableE
     }
 
     [Fact]
-    public async Task MouseDragReordersAList()
+    public async Task PointerEngineDragReordersAList()
     {
         var page = await OpenAsync();
-        var items = page.Locator("#showroom [data-bortable-item]");
+        var items = page.Locator("#workshop [data-bortable-item]");
 
-        await RunningApp.DragAsync(page, items.Nth(0), items.Nth(2), 20, 30);
+        await RunningApp.DragAsync(page, items.Nth(0), items.Nth(1), 20, 30, () => Expect(items.Nth(1)).ToHaveTextAsync("Pickup"));
 
-        await Expect(page.Locator("#showroom-items")).ToHaveTextAsync("Sedan, Hatchback, Coupe");
-        await Expect(page.Locator(".bit-bortable-live")).ToHaveTextAsync("Dropped Coupe at position 3 of 3 in Showroom.");
+        await Expect(page.Locator("#workshop-items")).ToHaveTextAsync("Van, Pickup");
+        await Expect(page.Locator(".bit-bortable-live")).ToHaveTextAsync("Dropped Pickup at position 2 of 2 in Workshop.");
     }
 
     [Fact]
     public async Task PointerEngineDragMovesAnItemIntoTheOtherList()
     {
         var page = await OpenAsync();
+        var showroom = page.Locator("#showroom [data-bortable-item]");
 
-        await RunningApp.DragAsync(page, page.Locator("#workshop [data-bortable-item]").Nth(0), page.Locator("#showroom [data-bortable-item]").Nth(0), 20, 3);
+        await RunningApp.DragAsync(page, page.Locator("#workshop [data-bortable-item]").Nth(0), showroom.Nth(0), 20, 3, () => Expect(showroom.Nth(0)).ToHaveAttributeAsync("data-bortable-placeholder", "true"));
 
         await Expect(page.Locator("#showroom-items")).ToHaveTextAsync("Pickup, Coupe, Sedan, Hatchback");
         await Expect(page.Locator("#workshop-items")).ToHaveTextAsync("Van");

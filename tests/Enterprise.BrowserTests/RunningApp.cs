@@ -53,19 +53,24 @@ public abstract class RunningApp(string project) : IAsyncLifetime
         _process?.Kill(entireProcessTree: true);
     }
 
-    // Drags with the mouse from the middle of one element to a point of another, in small steps.
-    public static async Task DragAsync(IPage page, ILocator from, ILocator to, float toX, float toY)
+    // Drags with the mouse from the middle of one element to a point of another, in small steps:
+    // once the drag has started (the item is chosen), and before the drop until shownBeforeDrop
+    // holds, as a user watches the list.
+    public static async Task DragAsync(IPage page, ILocator from, ILocator to, float toX, float toY, Func<Task> shownBeforeDrop)
     {
         var source = (await from.BoundingBoxAsync())!;
         var target = (await to.BoundingBoxAsync())!;
         float x = source.X + source.Width / 2, y = source.Y + source.Height / 2;
         await page.Mouse.MoveAsync(x, y);
         await page.Mouse.DownAsync();
+        await page.Mouse.MoveAsync(x + 5, y + 5, new() { Steps = 2 });
+        await Assertions.Expect(from).ToHaveClassAsync(new System.Text.RegularExpressions.Regex("bit-bortable-chosen"));
         for (var step = 1; step <= 10; step++)
         {
             await page.Mouse.MoveAsync(x + (target.X + toX - x) * step / 10, y + (target.Y + toY - y) * step / 10);
             await page.WaitForTimeoutAsync(50);
         }
+        await shownBeforeDrop();
         await page.Mouse.UpAsync();
     }
 }
