@@ -1,11 +1,13 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Playwright;
 
 namespace Enterprise.BrowserTests;
 
-// A program of the repository started as its README starts it, on a free port of this machine, with
-// Debian's headless Chromium to open it in.
-public abstract class RunningApp(string project) : IAsyncLifetime
+// A program of the repository started as its README starts it, on a free port of this machine
+// (settings may name it as {address}), with Debian's headless Chromium to open it in.
+public abstract class RunningApp(string project, params string[] settings) : IAsyncLifetime
 {
     private Process? _process;
     private IPlaywright? _playwright;
@@ -22,21 +24,20 @@ public abstract class RunningApp(string project) : IAsyncLifetime
             root = Path.GetDirectoryName(root)!;
         }
 
-        var start = new ProcessStartInfo("dotnet", ["run", "--no-build", "--project", Path.Combine(root, project), "--urls", "http://127.0.0.1:0"])
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        Address = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}";
+        free.Stop();
+
+        var start = new ProcessStartInfo("dotnet", ["run", "--no-build", "--project", Path.Combine(root, project), "--urls", Address, .. settings.Select(setting => setting.Replace("{address}", Address))])
         {
             RedirectStandardOutput = true,
         };
         _process = Process.Start(start)!;
-        while (await _process.StandardOutput.ReadLineAsync() is { } line)
+        while (await _process.StandardOutput.ReadLineAsync() is { } line && !line.Contains("Application started."))
         {
-            if (line.Contains("Now listening on: "))
-            {
-                Address = line[line.IndexOf("http", StringComparison.Ordinal)..].Trim();
-                break;
-            }
         }
         _ = _process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
-        Assert.NotEmpty(Address);
 
         _playwright = await Playwright.CreateAsync();
         Browser = await _playwright.Chromium.LaunchAsync(new()

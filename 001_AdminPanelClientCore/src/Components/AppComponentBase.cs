@@ -65,7 +65,6 @@ public abstract class AppComponentBase : ComponentBase, IAsyncDisposable
     {
         await cancellation.CancelAsync();
         await DisposeAsync(true);
-        cancellation.Dispose();
         GC.SuppressFinalize(this);
     }
 
