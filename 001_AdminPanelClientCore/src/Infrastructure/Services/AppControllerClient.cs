@@ -35,8 +35,11 @@ public class AppControllerClient : DispatchProxy
     /// <summary>
     /// Whether an argument of the type goes in the query string rather than the body.
     /// </summary>
-    public static bool IsPlain(Type type) => (Nullable.GetUnderlyingType(type) ?? type) is { IsPrimitive: true } or { IsEnum: true }
-        || type == typeof(string) || type == typeof(Guid) || type == typeof(Guid?) || type == typeof(decimal);
+    public static bool IsPlain(Type type)
+    {
+        var plain = Nullable.GetUnderlyingType(type) ?? type;
+        return plain.IsPrimitive || plain.IsEnum || plain == typeof(string) || plain == typeof(Guid) || plain == typeof(decimal);
+    }
 
     protected override object? Invoke(MethodInfo? method, object?[]? args)
     {
