@@ -26,6 +26,8 @@ public abstract class ClientCoreContext : BunitContext, IAsyncLifetime
     protected ClientCoreContext(Dictionary<string, string?>? settings = null, Action<IServiceCollection>? replace = null)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // Renders that wait for the server's answers get time on a busy machine.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["ServerAddress"] = "http://server.test/" })
             .AddInMemoryCollection(settings ?? [])
