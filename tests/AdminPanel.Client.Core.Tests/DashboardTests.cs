@@ -84,7 +84,7 @@ public class DashboardTests : ClientCoreContext
 
         page.WaitForAssertion(() => Assert.Equal(["span-2", "span-4", "span-4", "span-2", "span-3"], Widgets(page)));
         Assert.Contains("hidden-widget", page.Find("[data-bortable-item]").ClassName);
-        Assert.DoesNotContain("Tesla Model Y", page.Markup);
+        Assert.DoesNotContain("Top models", page.Markup);
     }
 
     [Fact]

@@ -55,7 +55,7 @@ public class RolesPageTests : ClientCoreContext
         page.WaitForAssertion(() => Assert.EndsWith("&$filter=contains(tolower(Name),'o''neil')", Server.CallsOf("RoleManagement/GetRoles").Last().Query()));
 
         page.Find("button[title='Add user group']").Click();
-        page.Find(".bit-dialog input").Input("  support ");
+        page.WaitForElement(".bit-dialog input").Input("  support ");
         page.WaitForAssertion(() => Assert.False(page.Find(".bit-dialog-ok").HasAttribute("disabled")));
         page.Find(".bit-dialog-ok").Click();
         page.WaitForAssertion(() => Assert.Equal("support", Server.CallsOf("RoleManagement/Create").Single().Body<RoleDto>().Name));
@@ -101,14 +101,14 @@ public class RolesPageTests : ClientCoreContext
         page.Find(".bit-dialog-cancel").Click();
 
         Tab(page, "Notify");
-        page.Find("textarea").Input("Meeting at noon");
+        page.WaitForElement("textarea").Input("Meeting at noon");
         page.WaitForAssertion(() => Assert.False(page.FindAll("button").Single(button => button.TextContent.Trim() == "Send").HasAttribute("disabled")));
         page.FindAll("button").Single(button => button.TextContent.Trim() == "Send").Click();
         page.WaitForAssertion(() => Assert.Equal("Meeting at noon", Server.CallsOf("RoleManagement/SendNotification").Single().Body<SendNotificationToRoleDto>().Message));
 
         var admins = Open("g-admin");
         admins.Find("button[title='Remove everyone from the group']").Click();
-        admins.Find(".bit-dialog-ok").Click();
+        admins.WaitForElement(".bit-dialog-ok").Click();
         Assert.Empty(Server.CallsOf("RoleManagement/RemoveAllUsersFromRole"));
         object? snack = null;
         Services.GetRequiredService<PubSubService>().Subscribe("SHOW_SNACK", payload => Task.FromResult(snack = payload));
