@@ -12,6 +12,7 @@ using System.Text.Json;
 using AdminPanel.Shared.Features.Dashboard;
 using AdminPanel.Shared.Features.Identity;
 using AdminPanel.Shared.Features.Statistics;
+using AdminPanel.Shared.Infrastructure.Services.Contracts;
 
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -34,7 +35,7 @@ public static class ServerStandInExtensions
         (typeof(IIdentityController), typeof(IdentityStandIn)),
         (typeof(IStatisticsController), typeof(StatisticsStandIn)),
         (typeof(IDashboardController), typeof(DashboardStandIn)),
-    }.ToDictionary(controller => controller.Item1.Name[1..^"Controller".Length], StringComparer.OrdinalIgnoreCase);
+    }.ToDictionary(controller => AppControllerRoutes.NameOf(controller.Item1), StringComparer.OrdinalIgnoreCase);
 
     public static IServiceCollection AddServerStandIns(this IServiceCollection services, IConfiguration configuration, IHostEnvironment environment)
     {
@@ -101,7 +102,7 @@ public static class ServerStandInExtensions
             foreach (var parameter in method.GetParameters())
             {
                 arguments.Add(parameter.ParameterType == typeof(CancellationToken) ? context.RequestAborted
-                    : context.Request.HasJsonContentType() && !IsPlain(parameter.ParameterType)
+                    : context.Request.HasJsonContentType() && !AppControllerRoutes.IsPlain(parameter.ParameterType)
                         ? await context.Request.ReadFromJsonAsync(parameter.ParameterType, JsonSerializerOptions.Web)
                         : Convert(context.Request.Query[parameter.Name!].ToString(), parameter.ParameterType));
             }
@@ -118,8 +119,6 @@ public static class ServerStandInExtensions
             return Results.Problem(title: problem.Message, statusCode: problem.Status);
         }
     }
-
-    private static bool IsPlain(Type type) => (Nullable.GetUnderlyingType(type) ?? type) is { IsPrimitive: true } or { IsEnum: true } || type == typeof(string) || (Nullable.GetUnderlyingType(type) ?? type) == typeof(Guid);
 
     private static object? Convert(string value, Type type) => type == typeof(Guid) ? Guid.Parse(value)
         : type == typeof(string) ? value

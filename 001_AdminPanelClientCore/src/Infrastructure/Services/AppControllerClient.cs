@@ -23,22 +23,8 @@ public class AppControllerClient : DispatchProxy
         var proxy = Create<TController, AppControllerClient>();
         var client = (AppControllerClient)(object)proxy;
         client.http = http;
-        client.controller = NameOf(typeof(TController));
+        client.controller = AppControllerRoutes.NameOf(typeof(TController));
         return proxy;
-    }
-
-    /// <summary>
-    /// The route name of a contract: RoleManagement for IRoleManagementController.
-    /// </summary>
-    public static string NameOf(Type contract) => contract.Name[1..^"Controller".Length];
-
-    /// <summary>
-    /// Whether an argument of the type goes in the query string rather than the body.
-    /// </summary>
-    public static bool IsPlain(Type type)
-    {
-        var plain = Nullable.GetUnderlyingType(type) ?? type;
-        return plain.IsPrimitive || plain.IsEnum || plain == typeof(string) || plain == typeof(Guid) || plain == typeof(decimal);
     }
 
     protected override object? Invoke(MethodInfo? method, object?[]? args)
@@ -53,13 +39,13 @@ public class AppControllerClient : DispatchProxy
         var parameters = method.GetParameters();
         var cancellationToken = args.OfType<CancellationToken>().FirstOrDefault();
         var queryString = parameters.Select((parameter, i) => (parameter, value: args[i]))
-            .Where(argument => IsPlain(argument.parameter.ParameterType) && argument.value is not null)
+            .Where(argument => AppControllerRoutes.IsPlain(argument.parameter.ParameterType) && argument.value is not null)
             .Select(argument => $"{argument.parameter.Name}={Uri.EscapeDataString(Convert.ToString(argument.value, System.Globalization.CultureInfo.InvariantCulture)!)}")
             .Append(query)
             .Where(part => !string.IsNullOrEmpty(part));
         query = null;
         var body = parameters.Select((parameter, i) => (parameter, value: args[i]))
-            .FirstOrDefault(argument => !IsPlain(argument.parameter.ParameterType) && argument.parameter.ParameterType != typeof(CancellationToken));
+            .FirstOrDefault(argument => !AppControllerRoutes.IsPlain(argument.parameter.ParameterType) && argument.parameter.ParameterType != typeof(CancellationToken));
 
         var request = new HttpRequestMessage(body.parameter is null ? HttpMethod.Get : HttpMethod.Post, $"api/{controller}/{method.Name}?{string.Join('&', queryString)}".TrimEnd('?'));
         if (body.parameter is not null)

@@ -11,6 +11,27 @@ public interface IAppController
     void AddQueryString(string query);
 }
 
+/// <summary>
+/// How a call of a controller contract travels over HTTP: to api/{Name}/{Action}, plain arguments
+/// in the query string by name, any other as the JSON body.
+/// </summary>
+public static class AppControllerRoutes
+{
+    /// <summary>
+    /// The route name of a contract: RoleManagement for IRoleManagementController.
+    /// </summary>
+    public static string NameOf(Type contract) => contract.Name[1..^"Controller".Length];
+
+    /// <summary>
+    /// Whether an argument of the type goes in the query string rather than the body.
+    /// </summary>
+    public static bool IsPlain(Type type)
+    {
+        var plain = Nullable.GetUnderlyingType(type) ?? type;
+        return plain.IsPrimitive || plain.IsEnum || plain == typeof(string) || plain == typeof(Guid) || plain == typeof(decimal);
+    }
+}
+
 public static class IAppControllerExtensions
 {
     /// <summary>
