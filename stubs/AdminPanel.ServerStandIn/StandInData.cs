@@ -1,5 +1,7 @@
 // Stand-in for the admin panel server's database: the data of data.json, kept in memory.
 using System.Text.Json;
+using AdminPanel.Shared;
+using AdminPanel.Shared.Features.Identity;
 using AdminPanel.Shared.Features.Identity.Dtos;
 
 namespace AdminPanel.ServerStandIn;
@@ -17,6 +19,15 @@ public class StandInData
     /// The notifications sent to user groups, as recorded.
     /// </summary>
     public List<SendNotificationToRoleDto> Notifications { get; } = [];
+
+    /// <summary>
+    /// The features the user's groups give: their feature claims, and all an admin group implies.
+    /// </summary>
+    public IEnumerable<string> FeaturesOf(StandInUser user)
+        => Roles.Where(role => user.Roles.Contains(role.Name)).SelectMany(role => role.Claims)
+            .Where(claim => claim.ClaimType == AppClaimTypes.Features).Select(claim => claim.ClaimValue!)
+            .Concat(AppFeatures.GetRoleImpliedFeatures(user.Roles.Contains).Select(feature => feature.Value))
+            .Distinct();
 
     public static StandInData Read(string path) => JsonSerializer.Deserialize<StandInData>(File.ReadAllText(path), JsonSerializerOptions.Web)!;
 

@@ -49,9 +49,7 @@ public class StandInRequest(IHttpContextAccessor accessor, StandInData data, Sta
         var user = User;
         lock (data)
         {
-            var features = data.Roles.Where(role => user.Roles.Contains(role.Name)).SelectMany(role => role.Claims).Select(claim => claim.ClaimValue)
-                .Concat(Shared.AppFeatures.GetRoleImpliedFeatures(user.Roles.Contains).Select(implied => implied.Value));
-            if (!features.Contains(feature))
+            if (!data.FeaturesOf(user).Contains(feature))
             {
                 throw new StandInProblem(StatusCodes.Status403Forbidden, "You may not do that.");
             }
