@@ -9,6 +9,7 @@
 using System.Net;
 using System.Reflection;
 using System.Text.Json;
+using AdminPanel.Shared;
 using AdminPanel.Shared.Features.Dashboard;
 using AdminPanel.Shared.Features.Identity;
 using AdminPanel.Shared.Features.Statistics;
@@ -144,7 +145,7 @@ public static class ServerStandInExtensions
         }
 
         // The client core reads the token from the browser's local storage.
-        var target = returnUrl is ['/', ..] && !returnUrl.StartsWith("//", StringComparison.Ordinal) && !returnUrl.StartsWith("/\\", StringComparison.Ordinal) ? returnUrl : "/";
+        var target = returnUrl.IsAppRelativeUrl() ? returnUrl : "/";
         return Results.Content($"""
             <!DOCTYPE html><title>Signed in</title>
             <script>localStorage.setItem('access_token', {JsonSerializer.Serialize(token)}); location.replace({JsonSerializer.Serialize(target)});</script>

@@ -3,13 +3,6 @@ namespace AdminPanel.Client.Core.Extensions;
 public static class NavigationExtensions
 {
     /// <summary>
-    /// Whether the address stays in this app: "/dashboard" does; null, "https://…", "//host" and
-    /// "/\host" do not.
-    /// </summary>
-    public static bool IsAppRelativeUrl(this string? url)
-        => url is ['/', ..] && !url.StartsWith("//", StringComparison.Ordinal) && !url.StartsWith("/\\", StringComparison.Ordinal);
-
-    /// <summary>
     /// The current address relative to the app, with its query: "/user-groups?x=1".
     /// </summary>
     public static string GetRelativePath(this NavigationManager navigationManager) => "/" + navigationManager.ToBaseRelativePath(navigationManager.Uri);
