@@ -7,7 +7,7 @@ namespace Bit.Bortable;
 public sealed class BortableEventArgs<TItem>
 {
     /// <summary>
-    /// Every value lives in a readonly field set through an init-only property with no getter, so
+    /// Every value lives in a readonly field set through an init-only property that reads it back, so
     /// it is fixed when the args are built.
     /// </summary>
     private readonly TItem item;
@@ -35,41 +35,41 @@ public sealed class BortableEventArgs<TItem>
     private readonly TItem? swappedWith;
 
     /// <summary>The item that was dragged.</summary>
-    public TItem Item { init => item = value; }
+    public TItem Item { get => item; init => item = value; }
 
     /// <summary>The items that moved with the drag, <see cref="Item"/> included.</summary>
-    public IReadOnlyList<TItem> Items { init => items = value; }
+    public IReadOnlyList<TItem> Items { get => items; init => items = value; }
 
     /// <summary>Index of the item in the original list.</summary>
-    public int OldIndex { init => oldIndex = value; }
+    public int OldIndex { get => oldIndex; init => oldIndex = value; }
 
     /// <summary>Index of the item in its target list now.</summary>
-    public int NewIndex { init => newIndex = value; }
+    public int NewIndex { get => newIndex; init => newIndex = value; }
 
     /// <summary>The id of the list the item was dragged out of.</summary>
-    public string FromId { init => fromId = value; }
+    public string FromId { get => fromId; init => fromId = value; }
 
     /// <summary>The id of the list the item was dropped into.</summary>
-    public string ToId { init => toId = value; }
+    public string ToId { get => toId; init => toId = value; }
 
     /// <summary>The source list's group name.</summary>
-    public string? FromGroup { init => fromGroup = value; }
+    public string? FromGroup { get => fromGroup; init => fromGroup = value; }
 
     /// <summary>The target list's group name.</summary>
-    public string? ToGroup { init => toGroup = value; }
+    public string? ToGroup { get => toGroup; init => toGroup = value; }
 
     /// <summary>How the drag was carried out.</summary>
-    public BortableInput Input { init => input = value; }
+    public BortableInput Input { get => input; init => input = value; }
 
     /// <summary>True when the drag copied the item rather than moving it.</summary>
-    public bool IsClone { init => isClone = value; }
+    public bool IsClone { get => isClone; init => isClone = value; }
 
     /// <summary>True when the drag was cancelled.</summary>
-    public bool Canceled { init => canceled = value; }
+    public bool Canceled { get => canceled; init => canceled = value; }
 
     /// <summary>True when the drag exchanged the item with another item.</summary>
-    public bool IsSwap { init => isSwap = value; }
+    public bool IsSwap { get => isSwap; init => isSwap = value; }
 
     /// <summary>When <see cref="IsSwap"/> is true: the item that <see cref="Item"/> swapped places with.</summary>
-    public TItem SwappedWith { init => swappedWith = value; }
+    public TItem SwappedWith { get => swappedWith!; init => swappedWith = value; }
 }

@@ -126,6 +126,40 @@ public class BortableTests : BunitContext
     }
 
     [Fact]
+    public async Task HandlersReadWhichItemMovedAndWhereAndCanDropDecidesByIt()
+    {
+        var left = new List<string> { "A", "B", "C" };
+        var right = new List<string> { "D" };
+        BortableEventArgs<string>? added = null;
+        var from = List(left, "Left");
+        var to = List(right, "Right", parameters => parameters
+            .Add(l => l.CanDrop, args => args.Item != "A")
+            .Add(l => l.OnAdd, args => added = args));
+
+        var (over, _) = await DragAsync(from, "A", to, 0);
+        Assert.Equal(-1, over);
+        Assert.Null(added);
+
+        await DragAsync(from, "C", to, 1);
+
+        Assert.Equal(["A", "B"], left);
+        Assert.Equal(["D", "C"], right);
+        Assert.Equal(("C", 2, 1, from.Instance.Id, to.Instance.Id),
+            (added!.Item, added.OldIndex, added.NewIndex, added.FromId, added.ToId));
+    }
+
+    [Fact]
+    public async Task AListsOwnMessagesWordItsAnnouncements()
+    {
+        var list = List(["A", "B"], "Cars", parameters => parameters
+            .Add(l => l.Messages, new BortableMessages { PickedUp = a => $"Holding {a.Item}, {a.Position} of {a.Count}." }));
+
+        var picked = await KeyAsync(list, "B", "pick");
+
+        Assert.Equal("Holding B, 2 of 2.", picked.Announce);
+    }
+
+    [Fact]
     public async Task CloningPullLeavesTheOriginalAndDropsACopy()
     {
         var left = new List<string> { "A", "B" };
