@@ -215,10 +215,10 @@ public class IdentityStandIn(StandInRequest request, StandInData data, StandInTo
 public class StatisticsStandIn(StandInRequest request, StandInData data) : StandInController(request, data), IStatisticsController
 {
     public Task<NugetStatsDto> GetNugetStats(string packageId, CancellationToken cancellationToken)
-        => Task.FromResult(new NugetStatsDto { Data = [new Datum { Version = Data.Statistics.PackageVersion, TotalDownloads = Data.Statistics.PackageDownloads }] });
+        => Task.FromResult(new NugetStatsDto { Data = [Data.Statistics.Packages.GetValueOrDefault(packageId) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such package.")] });
 
     public Task<GitHubStats> GetGitHubStats(string repository, CancellationToken cancellationToken)
-        => Task.FromResult(new GitHubStats { StargazersCount = Data.Statistics.RepositoryStars });
+        => Task.FromResult(Data.Statistics.Repositories.GetValueOrDefault(repository) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such repository."));
 }
 
 public class DashboardStandIn(StandInRequest request, StandInData data) : StandInController(request, data), IDashboardController

@@ -3,6 +3,7 @@ using System.Text.Json;
 using AdminPanel.Shared;
 using AdminPanel.Shared.Features.Identity;
 using AdminPanel.Shared.Features.Identity.Dtos;
+using AdminPanel.Shared.Features.Statistics;
 
 namespace AdminPanel.ServerStandIn;
 
@@ -78,7 +79,6 @@ public class StandInProduct
 
 public class StandInStatistics
 {
-    public string? PackageVersion { get; set; }
-    public int PackageDownloads { get; set; }
-    public int RepositoryStars { get; set; }
+    public Dictionary<string, Datum> Packages { get; set; } = [];
+    public Dictionary<string, GitHubStats> Repositories { get; set; } = [];
 }
