@@ -23,9 +23,11 @@ public abstract class StandInController(StandInRequest request, StandInData data
     {
     }
 
-    protected StandInRole Role(Guid roleId) => Data.Roles.FirstOrDefault(role => role.Id == roleId) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such user group.");
+    protected StandInRole Role(Guid roleId) => Data.Roles.FirstOrDefault(role => role.Id == roleId) ?? throw NotFound("No such user group.");
 
     protected static StandInProblem Refused(string title) => new(StatusCodes.Status400BadRequest, title);
+
+    protected static StandInProblem NotFound(string title) => new(StatusCodes.Status404NotFound, title);
 }
 
 public class RoleManagementStandIn(StandInRequest request, StandInData data, TimeProvider time) : StandInController(request, data), IRoleManagementController
@@ -124,7 +126,7 @@ public class RoleManagementStandIn(StandInRequest request, StandInData data, Tim
     public Task ToggleUserRole(UserRoleDto userRole, CancellationToken cancellationToken) => Change(() =>
     {
         var name = Role(userRole.RoleId).Name;
-        var user = Data.Users.FirstOrDefault(user => user.Id == userRole.UserId) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such user.");
+        var user = Data.Users.FirstOrDefault(user => user.Id == userRole.UserId) ?? throw NotFound("No such user.");
         if (!user.Roles.Remove(name))
         {
             user.Roles.Add(name);
@@ -215,10 +217,10 @@ public class IdentityStandIn(StandInRequest request, StandInData data, StandInTo
 public class StatisticsStandIn(StandInRequest request, StandInData data) : StandInController(request, data), IStatisticsController
 {
     public Task<NugetStatsDto> GetNugetStats(string packageId, CancellationToken cancellationToken)
-        => Task.FromResult(new NugetStatsDto { Data = [Data.Statistics.Packages.GetValueOrDefault(packageId) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such package.")] });
+        => Task.FromResult(new NugetStatsDto { Data = [Data.Statistics.Packages.GetValueOrDefault(packageId) ?? throw NotFound("No such package.")] });
 
     public Task<GitHubStats> GetGitHubStats(string repository, CancellationToken cancellationToken)
-        => Task.FromResult(Data.Statistics.Repositories.GetValueOrDefault(repository) ?? throw new StandInProblem(StatusCodes.Status404NotFound, "No such repository."));
+        => Task.FromResult(Data.Statistics.Repositories.GetValueOrDefault(repository) ?? throw NotFound("No such repository."));
 }
 
 public class DashboardStandIn(StandInRequest request, StandInData data) : StandInController(request, data), IDashboardController
