@@ -2759,6 +2759,7 @@ public partial class Bortable<TItem> : ComponentBase, IBortableZone, IHandleEven
             // every mutation — would otherwise pile up a key per dragged-away item for the component's life.
             PruneKeys();
 
+            var elementKeys = new HashSet<object>();
             for (var i = 0; i < Items.Count; i++)
             {
                 var item = Items[i];
@@ -2786,8 +2787,10 @@ public partial class Bortable<TItem> : ComponentBase, IBortableZone, IHandleEven
                 // With a handle, the item itself is never a native drag source.
                 __builder.AddAttribute(20, "draggable", draggable && string.IsNullOrEmpty(Handle) ? "true" : "false");
                 __builder.AddAttribute(21, "onclick", ItemClickCallback(item));
-                // Keyed by identity, so a reorder moves the item's element instead of reusing one by position.
-                __builder.SetKey(ElementKey(item));
+                // Keyed by identity, so a reorder moves the item's element instead of reusing one by position;
+                // an equal item met again goes unkeyed, as siblings may not share a key.
+                var elementKey = ElementKey(item);
+                __builder.SetKey(elementKey is not null && elementKeys.Add(elementKey) ? elementKey : null);
 
                 if (ItemTemplate is not null)
                 {

@@ -14,8 +14,7 @@ public sealed class BortableAnnouncement
     /// </summary>
     private readonly int oldPosition;
     /// <summary>
-    /// These back OldPosition and FromList, whose setters are init-only with no getter, so
-    /// formatters cannot read them.
+    /// These back OldPosition and FromList, which formatters read back.
     /// </summary>
     private readonly string? fromList;
 
@@ -34,10 +33,10 @@ public sealed class BortableAnnouncement
     public string? List { get; init; }
 
     /// <summary>The 1-based position the item left.</summary>
-    public int OldPosition { init => oldPosition = value; }
+    public int OldPosition { get => oldPosition; init => oldPosition = value; }
 
     /// <summary>The accessible name of the list the item left.</summary>
-    public string? FromList { init => fromList = value; }
+    public string? FromList { get => fromList; init => fromList = value; }
 
     /// <summary>
     /// True when the item was dropped back where it was picked up; <see cref="BortableMessages.Dropped"/> then says it is back.

@@ -82,6 +82,11 @@ public class BortableTests : BunitContext
         Assert.Equal(["start", "change", "update", "sort", "end"], events);
         Assert.Equal("Dropped A at position 3 of 3 in Cars.", announce);
         Assert.Equal(["B", "C", "A"], list.FindAll("[data-bortable-item]").Select(element => element.TextContent));
+
+        // Equal items, with no key function, keep one element each as the list reorders.
+        var twins = List(["A", "B", "A"], "Twins");
+        await DragAsync(twins, "B", twins, 0);
+        Assert.Equal(["B", "A", "A"], twins.FindAll("[data-bortable-item]").Select(element => element.TextContent));
     }
 
     [Fact]
@@ -152,11 +157,19 @@ public class BortableTests : BunitContext
     public async Task AListsOwnMessagesWordItsAnnouncements()
     {
         var list = List(["A", "B"], "Cars", parameters => parameters
-            .Add(l => l.Messages, new BortableMessages { PickedUp = a => $"Holding {a.Item}, {a.Position} of {a.Count}." }));
+            .Add(l => l.Messages, new BortableMessages
+            {
+                PickedUp = a => $"Holding {a.Item}, {a.Position} of {a.Count}.",
+                Dropped = a => $"{a.Item} left {a.FromList} at {a.OldPosition} for {a.List} at {a.Position}.",
+            }));
+        var other = List(["C"], "Vans");
 
         var picked = await KeyAsync(list, "B", "pick");
 
         Assert.Equal("Holding B, 2 of 2.", picked.Announce);
+        await KeyAsync(list, "B", "cancel", drag: picked.Drag);
+        var (_, dropped) = await DragAsync(list, "B", other, 0);
+        Assert.Equal("B left Cars at 2 for Vans at 1.", dropped);
     }
 
     [Fact]
