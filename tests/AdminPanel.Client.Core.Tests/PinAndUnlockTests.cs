@@ -29,8 +29,10 @@ public class PinAndUnlockTests : ClientCoreContext
 
         Assert.Equal(8, input.FindAll("input").Count);
         Assert.Equal("numeric", input.Find("input").GetAttribute("inputmode"));
+        Assert.Equal("number", input.Find("input").GetAttribute("type"));
         input.Find("button").Click();
         Assert.Equal("text", input.Find("input").GetAttribute("inputmode"));
+        Assert.Equal("text", input.Find("input").GetAttribute("type"));
         Assert.Contains("Use digits", input.Find("button").TextContent);
 
         await Type(input, "ab12cd34");

@@ -19,7 +19,7 @@ public enum BitFontWeight { Semibold }
 
 public enum BitInputMode { Numeric, Text }
 
-public enum BitInputType { Number }
+public enum BitInputType { Number, Text }
 
 [Flags]
 public enum BitLinkRels { NoOpener = 1 }

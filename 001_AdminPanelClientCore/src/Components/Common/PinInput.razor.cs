@@ -1,6 +1,6 @@
 /*
- * Renders an eight-box code entry with a button under it that switches the on-screen keyboard hint
- * between digits and letters. The typed value goes straight to the parent through ValueChanged,
+ * Renders an eight-box code entry with a button under it that switches the entry and its on-screen
+ * keyboard hint between digits and letters. The typed value goes straight to the parent through ValueChanged,
  * and a full entry raises OnFill. This component keeps only three things: the keyboard mode, a key
  * used to rebuild the entry, and a reference to the entry. Clear and Focus are public so a parent
  * can reset the entry after a rejected code and put the caret back.
@@ -87,7 +87,7 @@ public class PinInput : AppComponentBase
             stackBuilder.AddComponentParameter(11, "NormalizeDigits", true);
             stackBuilder.AddComponentParameter(12, "NoSmsAutoFill", true);
             stackBuilder.AddComponentParameter(13, "Length", 8); // PIN length is 8
-            stackBuilder.AddComponentParameter(14, "Type", (BitInputType?)BitInputType.Number);
+            stackBuilder.AddComponentParameter(14, "Type", (BitInputType?)(useLetters ? BitInputType.Text : BitInputType.Number));
             stackBuilder.AddComponentParameter(15, "InputMode", (BitInputMode?)(useLetters ? BitInputMode.Text : BitInputMode.Numeric));
             stackBuilder.AddComponentParameter(16, "Invalid", Invalid);
             stackBuilder.AddComponentParameter(17, "Loading", IsLoading);
