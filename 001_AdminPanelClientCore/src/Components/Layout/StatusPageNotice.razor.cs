@@ -93,6 +93,9 @@ public partial class StatusPageNotice
                 await InvokeAsync(() => Check(cancellationToken));
             }
 
+            // Check ends quietly when cancelled, so a page left during the first check ends Start here.
+            cancellationToken.ThrowIfCancellationRequested();
+
             // A failed server request triggers another check, so the user hears about an outage
             // even if it happens after a quiet first check.
             unsubscribe = PubSubService.Subscribe("SERVER_REQUEST_FAILED", async _ =>

@@ -69,7 +69,7 @@ public class StatusPageService(ClientCoreSettings settings, TimeProvider timePro
             // Timed out rather than cancelled by the caller: nothing to show.
             return null;
         }
-        catch (Exception exception)
+        catch (Exception exception) when (exception is not OperationCanceledException)
         {
             // Status page is purely informational — never let a dead upstream break the app.
             logger.LogWarning(exception, "Could not fetch the admin status summary.");

@@ -80,7 +80,7 @@ public static class IClientCoreServiceCollectionExtensions
 
             if (AppPlatform.IsBlazorHybridOrBrowser)
             {
-                options.AddProcessor(new AppBelemetryProcessor(AppEnvironment.IsDevelopment(), isBlazorHybrid: true));
+                options.AddProcessor(new AppBelemetryProcessor(AppEnvironment.IsDevelopment(), isBlazorHybrid: AppPlatform.IsBlazorHybrid));
             }
         });
 
