@@ -12,9 +12,9 @@ namespace AdminPanel.Client.Core.Components.Pages.Dashboard;
 
 [Route("/dashboard")]
 [Route("{culture?}/dashboard")]
-[Authorize(Policy = "PRIVILEGED_ACCESS")]
-[Authorize(Policy = "TENANT_SELECTED")]
-[Authorize(Policy = "3.0")]
+[Authorize(Policy = PolicyNames.PrivilegedAccess)]
+[Authorize(Policy = PolicyNames.TenantSelected)]
+[Authorize(Policy = AppFeatures.Dashboard.DashboardPage)]
 public partial class DashboardPage : AppPageBase
 {
     private const string StorageKey = "dashboard-widgets";
@@ -37,7 +37,7 @@ public partial class DashboardPage : AppPageBase
         };
 
         var authState = await AuthenticationStateTask;
-        canCustomize = authState.User.HasFeature("3.2");
+        canCustomize = authState.User.HasFeature(AppFeatures.Dashboard.CustomizeDashboard);
 
         // During prerendering, or when the user lacks the feature, no saved layout is read, so the
         // defaults are used as they stand.

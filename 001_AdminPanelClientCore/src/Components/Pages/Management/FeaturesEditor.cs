@@ -108,14 +108,14 @@ public partial class FeaturesEditor
     /// What the user HAS: a direct claim on them.
     /// </summary>
     private bool HasOwn(Feature feature)
-        => Claims.Any(c => c.ClaimType == "features" && c.ClaimValue == feature.Value);
+        => Claims.Any(c => c.ClaimType == AppClaimTypes.Features && c.ClaimValue == feature.Value);
 
     /// <summary>
     /// The user groups through which the user has the feature.
     /// </summary>
     private string[] GivingGroups(Feature feature)
         => (GroupClaims ?? [])
-            .Where(c => c.ClaimType == "features" && c.ClaimValue == feature.Value)
+            .Where(c => c.ClaimType == AppClaimTypes.Features && c.ClaimValue == feature.Value)
             .Select(c => c.RoleName)
             .Distinct()
             .ToArray();
@@ -132,7 +132,7 @@ public partial class FeaturesEditor
         // checkbox disabled, and an unchanged state raises no event.
         if (granted == HasOwn(feature)) return;
 
-        List<ClaimDto> claims = [new() { ClaimType = "features", ClaimValue = feature.Value }];
+        List<ClaimDto> claims = [new() { ClaimType = AppClaimTypes.Features, ClaimValue = feature.Value }];
         await (granted ? OnGrant : OnRevoke).InvokeAsync(claims);
     }
 
@@ -144,7 +144,7 @@ public partial class FeaturesEditor
         // indeterminate.
         List<ClaimDto> claims = features
             .Where(f => granted ? !IsGranted(f) : HasOwn(f))
-            .Select(f => new ClaimDto { ClaimType = "features", ClaimValue = f.Value })
+            .Select(f => new ClaimDto { ClaimType = AppClaimTypes.Features, ClaimValue = f.Value })
             .ToList();
         // Avoids raising an event with an empty list.
         if (claims.Count == 0) return;

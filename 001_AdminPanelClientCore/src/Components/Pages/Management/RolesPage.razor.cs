@@ -29,7 +29,7 @@ namespace AdminPanel.Client.Core.Components.Pages.Management;
 [Route("{culture?}/user-groups")]
 [Authorize(Policy = PolicyNames.PrivilegedAccess)]
 [Authorize(Policy = PolicyNames.TenantSelected)]
-[Authorize(Policy = "1.5")]
+[Authorize(Policy = AppFeatures.UserManagement.UserGroupsPage)]
 public partial class RolesPage : AppPageBase
 {
     private RoleDto? selectedRole;
@@ -86,7 +86,7 @@ public partial class RolesPage : AppPageBase
     [AutoInject] private Keyboard keyboard = default!;
 
     /// <summary>
-    /// Without feature "1.1", the Members, Features and Quota tabs are not rendered and quota
+    /// Without the ManageUserGroups feature, the Members, Features and Quota tabs are not rendered and quota
     /// defaults are never fetched.
     /// </summary>
     protected override async Task OnInitAsync()
@@ -94,7 +94,7 @@ public partial class RolesPage : AppPageBase
         await base.OnInitAsync();
 
         var user = (await AuthenticationStateTask).User;
-        canManageRoles = user.HasFeature("1.1");
+        canManageRoles = user.HasFeature(AppFeatures.UserManagement.ManageUserGroups);
         if (canManageRoles)
         {
             quotaDefaults = await roleManagementController.GetQuotaDefaults(CurrentCancellationToken);
@@ -396,7 +396,7 @@ public partial class RolesPage : AppPageBase
     /// <summary>
     /// Only these two exact names count; for them the feature and quota editors are read-only.
     /// </summary>
-    private static bool IsAdminRole(string? roleName) => roleName is "g-admin" or "t-admin";
+    private static bool IsAdminRole(string? roleName) => roleName is AppRoles.GlobalAdmin or AppRoles.TenantAdmin;
 
     /// <summary>
     /// The features an admin user group implies, shown read-only as feature claims
@@ -404,7 +404,7 @@ public partial class RolesPage : AppPageBase
     /// </summary>
     private static List<ClaimDto> AdminRoleFeatures(string? roleName)
         => AppFeatures.GetRoleImpliedFeatures(name => name == roleName)
-            .Select(f => new ClaimDto { ClaimType = "features", ClaimValue = f.Item2 })
+            .Select(f => new ClaimDto { ClaimType = AppClaimTypes.Features, ClaimValue = f.Value })
             .ToList();
 
     private async Task AddClaims(List<ClaimDto> claims)
@@ -534,7 +534,7 @@ public partial class RolesPage : AppPageBase
             return;
 
         // This group is refused before the elevated-access prompt, with an error shown instead.
-        if (selectedRole.Name == "g-admin")
+        if (selectedRole.Name == AppRoles.GlobalAdmin)
         {
             SnackBarService.Error(Localizer[nameof(AppStrings.UserCantUnassignAllGlobalAdminsErrorMessage)]);
             return;
