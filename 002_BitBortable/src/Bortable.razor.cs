@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -2738,21 +2739,21 @@ public partial class Bortable<TItem> : ComponentBase, IBortableZone, IHandleEven
         };
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         var keyboard = KeyboardEnabled;
         var traversal = ActiveKey();
         var messages = EffectiveMessages;
 
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "role", "list");
-        __builder.AddAttribute(2, "aria-label", AriaLabel);
-        __builder.AddMultipleAttributes(3, AdditionalAttributes);
-        __builder.AddAttribute(4, "id", Id);
-        __builder.AddAttribute(5, "class", ContainerCssClass);
-        __builder.AddAttribute(6, "style", Style);
-        __builder.AddAttribute(7, "data-bortable-list", Id);
-        __builder.AddElementReferenceCapture(8, value => _listElement = value);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "role", "list");
+        builder.AddAttribute(2, "aria-label", AriaLabel);
+        builder.AddMultipleAttributes(3, AdditionalAttributes);
+        builder.AddAttribute(4, "id", Id);
+        builder.AddAttribute(5, "class", ContainerCssClass);
+        builder.AddAttribute(6, "style", Style);
+        builder.AddAttribute(7, "data-bortable-list", Id);
+        builder.AddElementReferenceCapture(8, value => _listElement = value);
         if (Items is not null)
         {
             // Release the keys of items no longer shown: the common case — a rebind to a new backing list
@@ -2767,64 +2768,64 @@ public partial class Bortable<TItem> : ComponentBase, IBortableZone, IHandleEven
                 // A placeholder before index i is drawn ahead of that item.
                 if (IsPlaceholderAt(i))
                 {
-                    __builder.AddContent(9, Placeholder);
+                    builder.AddContent(9, Placeholder);
                 }
                 var draggable = CanDrag(item);
                 var key = KeyOf(item);
                 var selected = MultiDrag && _selected.Contains(item);
 
-                __builder.OpenElement(10, "div");
-                __builder.AddAttribute(11, "class", ItemCssClass(item, selected));
-                __builder.AddAttribute(12, "role", "listitem");
+                builder.OpenElement(10, "div");
+                builder.AddAttribute(11, "class", ItemCssClass(item, selected));
+                builder.AddAttribute(12, "role", "listitem");
                 // The roving tabstop of a keyboardable list, and a description of the reachable operations.
-                __builder.AddAttribute(13, "tabindex", keyboard ? (key == traversal ? "0" : "-1") : null);
-                __builder.AddAttribute(14, "aria-roledescription", keyboard ? messages.RoleDescription : null);
-                __builder.AddAttribute(15, "aria-describedby", keyboard ? InstructionsId : null);
-                __builder.AddAttribute(16, "data-bortable-item", "true");
-                __builder.AddAttribute(17, "data-bortable-key", key);
-                __builder.AddAttribute(18, "data-bortable-disabled", draggable ? null : "true");
-                __builder.AddAttribute(19, "data-bortable-selected", selected ? "true" : null);
+                builder.AddAttribute(13, "tabindex", keyboard ? (key == traversal ? "0" : "-1") : null);
+                builder.AddAttribute(14, "aria-roledescription", keyboard ? messages.RoleDescription : null);
+                builder.AddAttribute(15, "aria-describedby", keyboard ? InstructionsId : null);
+                builder.AddAttribute(16, "data-bortable-item", "true");
+                builder.AddAttribute(17, "data-bortable-key", key);
+                builder.AddAttribute(18, "data-bortable-disabled", draggable ? null : "true");
+                builder.AddAttribute(19, "data-bortable-selected", selected ? "true" : null);
                 // With a handle, the item itself is never a native drag source.
-                __builder.AddAttribute(20, "draggable", draggable && string.IsNullOrEmpty(Handle) ? "true" : "false");
-                __builder.AddAttribute(21, "onclick", ItemClickCallback(item));
+                builder.AddAttribute(20, "draggable", draggable && string.IsNullOrEmpty(Handle) ? "true" : "false");
+                builder.AddAttribute(21, "onclick", ItemClickCallback(item));
                 // Keyed by identity, so a reorder moves the item's element instead of reusing one by position;
                 // an equal item met again goes unkeyed, as siblings may not share a key.
                 var elementKey = ElementKey(item);
-                __builder.SetKey(elementKey is not null && elementKeys.Add(elementKey) ? elementKey : null);
+                builder.SetKey(elementKey is not null && elementKeys.Add(elementKey) ? elementKey : null);
 
                 if (ItemTemplate is not null)
                 {
                     if (IsolateItems)
                     {
-                        __builder.AddContent(22, IsolatedItem(item));
+                        builder.AddContent(22, IsolatedItem(item));
                     }
                     else
                     {
-                        __builder.AddContent(23, ItemTemplate(item));
+                        builder.AddContent(23, ItemTemplate(item));
                     }
                 }
-                __builder.CloseElement();
+                builder.CloseElement();
             }
 
             // A placeholder past the last item.
             if (IsPlaceholderAt(Items.Count))
             {
-                __builder.AddContent(24, Placeholder);
+                builder.AddContent(24, Placeholder);
             }
         }
-        __builder.AddContent(25, ChildContent);
+        builder.AddContent(25, ChildContent);
         // The keyboard instructions, referenced by every item through aria-describedby.
         if (keyboard)
         {
-            __builder.OpenElement(26, "div");
-            __builder.AddAttribute(27, "id", InstructionsId);
-            __builder.AddAttribute(28, "class", "bit-bortable-instructions");
+            builder.OpenElement(26, "div");
+            builder.AddAttribute(27, "id", InstructionsId);
+            builder.AddAttribute(28, "class", "bit-bortable-instructions");
             // The instructions are hidden yet still read through aria-describedby.
-            __builder.AddAttribute(29, "hidden");
-            __builder.AddContent(30, MultiDrag ? $"{messages.Instructions} {messages.SelectionInstructions}" : messages.Instructions);
-            __builder.CloseElement();
+            builder.AddAttribute(29, "hidden");
+            builder.AddContent(30, MultiDrag ? $"{messages.Instructions} {messages.SelectionInstructions}" : messages.Instructions);
+            builder.CloseElement();
         }
-        __builder.CloseElement(); // div
+        builder.CloseElement(); // div
     }
 
     // Where an item dragged in from another list would land; it shows the held item's template.

@@ -13,16 +13,16 @@ namespace AdminPanel.Client.Core.Components.Layout;
 /// </summary>
 public class AppHead : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<ContentSecurityPolicy>(0);
-        __builder.CloseComponent();
+        builder.OpenComponent<ContentSecurityPolicy>(0);
+        builder.CloseComponent();
         if (!AppEnvironment.IsProduction()
             && !AppPlatform.IsBlazorHybrid)
         {
             // Sequence number 1 stays constant whether or not this branch runs, letting the
             // renderer match frames across renders.
-            __builder.AddMarkupContent(1, @"<meta name=""robots"" content=""noindex, nofollow"">");
+            builder.AddMarkupContent(1, @"<meta name=""robots"" content=""noindex, nofollow"">");
         }
     }
 }
