@@ -65,11 +65,11 @@ public class AppInfoCard : AppComponentBase
     /// The match ignores case: "PROD" gives Success and "Staging" gives Info; a null Environment
     /// yields null through ?. and also lands on Info.
     /// </summary>
-    private Bit.BlazorUI.BitColor EnvironmentColor => Environment?.ToLowerInvariant() switch
+    private BitColor EnvironmentColor => Environment?.ToLowerInvariant() switch
     {
-        "production" or "prod" => Bit.BlazorUI.BitColor.Success,
-        "development" or "dev" => Bit.BlazorUI.BitColor.Warning,
-        _ => Bit.BlazorUI.BitColor.Info,
+        "production" or "prod" => BitColor.Success,
+        "development" or "dev" => BitColor.Warning,
+        _ => BitColor.Info,
     };
 
     /// <summary>
